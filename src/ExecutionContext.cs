@@ -51,6 +51,9 @@ namespace EFT.Console.Core
 			_queue = new LinkedList<CommandRegisterData>();
 		}
 
+		public void RegisterForExecute(ERegisterMode mode, CommandRegisterData item) =>
+			RegisterForExecute(mode, new[] { item });
+
 		public void RegisterForExecute(ERegisterMode mode, IEnumerable<CommandRegisterData> toRegister)
 		{
 
