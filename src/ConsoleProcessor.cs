@@ -295,10 +295,10 @@ public class ConsoleProcessor
     /// </summary>
     public async Task ExecuteAsync(IConsoleCommand command)
     {
-        // Bridges the callback-based Execute to a Task: the completion callback's exception is set
-        // on the source, and awaiting the task rethrows it.
+        // Bridges the callback-based Execute to a Task: a null from the completion callback
+        // completes the task, and an exception faults it, so awaiting the task rethrows it.
         var complete = new TaskCompletionSource<Exception>();
-        Execute(command, e => { complete.SetException(e); });
+        Execute(command, e => { if (e == null) complete.SetResult(null); else complete.SetException(e); });
         await complete.Task;
     }
 
@@ -412,7 +412,7 @@ public class ConsoleProcessor
                 // An empty segment, from a leading or trailing separator or two in a row, is
                 // skipped. For tokens a, 1, separator, b the segments are a,1 (i=2, length 2) and
                 // b (i=4, offset 3, length 1).
-                if (i == offsetIndex) continue;
+                if (i == offsetIndex) { offsetIndex = i + 1; continue; }
 
                 var targetLength = i - offsetIndex;
                 var inputCommands = new string[targetLength];
