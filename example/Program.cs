@@ -103,7 +103,7 @@ namespace Example
             System.Console.WriteLine($"pinging {host} {count} times");
         }
 
-        [ConsoleCommand("download", description: "Downloads for some frames")]
+        [ConsoleCommand("download", "net", description: "Downloads for some frames in the net context")]
         public static async Task Download(int frames)
         {
             var start = Time.frameCount;

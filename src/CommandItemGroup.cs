@@ -32,7 +32,7 @@ namespace EFT.Console.Core
                 return new ConstructorFindResult
                 {
                     Item = this,
-                    Arguments = argumentsArray.Prepend(commandName).ToArray(),
+                    Arguments = argumentsArray,
                     Exception = new CommandSearchNotFound(commandName, Names[0])
                 };
             }

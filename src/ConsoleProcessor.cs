@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -77,9 +78,15 @@ public class ConsoleProcessor
     /// <summary>
     /// Filled only by RegisterCommand&lt;T&gt;. A command whose runtime type is not a key here
     /// cannot be printed by PrintCommand unless it prints itself, and MapSourceCommand sends it to
-    /// the "" context.
+    /// the "" context unless _groupCommands holds it.
     /// </summary>
     private readonly Dictionary<Type, CommandItemInfo> _commands = new();
+
+    /// <summary>
+    /// Commands built by RegisterCommandGroup share their runtime types, so each one is tied to
+    /// its entry here when it is built.
+    /// </summary>
+    private readonly ConditionalWeakTable<IConsoleCommand, CommandItemInfo> _groupCommands = new();
     #endregion
 
     #region Commands parsing
@@ -435,7 +442,7 @@ public class ConsoleProcessor
     {
         foreach (var reg in data)
         {
-            // An unregistered command type falls back to the context named by the empty string.
+            // A command with no registered entry goes to the context named by the empty string.
             var commandContext = FindCommandInfo(reg.Command)?.ExecutionContext ?? "";
             var awaitContext = FindCommandInfo(reg.Command)?.AwaitExecutionContext;
             // A command with an await context is not queued directly: a wrapper is queued in the
@@ -461,7 +468,8 @@ public class ConsoleProcessor
     /// </summary>
     private CommandItemInfo FindCommandInfo(IConsoleCommand cmd)
     {
-        if (!_commands.TryGetValue(cmd.GetType(), out var commandItemInfo))
+        if (!_groupCommands.TryGetValue(cmd, out var commandItemInfo) &&
+            !_commands.TryGetValue(cmd.GetType(), out commandItemInfo))
         {
             return null;
         }
@@ -528,6 +536,7 @@ public class ConsoleProcessor
 
             var inputArguments = ParseMethodArguments(method.GetParameters());
 
+            CommandItemInfo command = null;
             AsyncCommandFactory commandFactory;
             if (method.ReturnType == TASK_TYPE)
             {
@@ -543,8 +552,13 @@ public class ConsoleProcessor
                     a => { method.Invoke(null, a); }, args);
             }
 
-            var command = new CommandItemInfo(cg, list.ToArray(), attr.Description, attr.ExecutionContext,
-                attr.AwaitExecutionContext, new[] { new CommandFactory(inputArguments, commandFactory) });
+            command = new CommandItemInfo(cg, list.ToArray(), attr.Description, attr.ExecutionContext,
+                attr.AwaitExecutionContext, new[] { new CommandFactory(inputArguments, args =>
+                {
+                    var built = commandFactory(args);
+                    _groupCommands.Add(built, command);
+                    return built;
+                }) });
             // The undo actions are combined into one multicast delegate; the result stays null if
             // no method was registered.
             restoreHandle += AddCommand(cg, command);

@@ -287,7 +287,7 @@ namespace EFT.Console.Core
 
         private static string SerializeSimple(object source)
         {
-            return source.ToString();
+            return source?.ToString() ?? "";
         }
 
         private static string SerializeFloat(object source)

@@ -141,7 +141,6 @@ namespace EFT.Console.Core
 
 		private void ExecuteCommandCallback(IConsoleCommand command, Exception error, CompleteCallback onComplete)
 		{
-			_isBusy = false;
 			LastBusyTime = Time.unscaledTime;
 			if (error != null)
 			{
@@ -163,6 +162,9 @@ namespace EFT.Console.Core
 					new Exception("Command execute callback broken? check it", e));
 			}
 
+			// The context stays busy through the handlers above, so a command they register waits
+			// in the queue instead of starting beside the next one.
+			_isBusy = false;
 			StartProcessNextCommand();
 		}
 	}

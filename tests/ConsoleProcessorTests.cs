@@ -103,6 +103,8 @@ namespace EFT.Console.Core.Tests
             Assert.Equal("grp.add [1] [2]", _processor.PrintCommand(ParseOne("grp.add 1 2")));
             Assert.Equal("", _processor.PrintCommand(new NoopCommand()));
             Assert.Throws<ArgumentException>(() => _processor.PrintCommand(new MarkCommand("x")));
+            _processor.RegisterCommand<MarkCommand>();
+            Assert.Equal("mark", _processor.PrintCommand(new MarkCommand(null)));
         }
     }
 }

@@ -61,12 +61,14 @@ namespace EFT.Console.Core.Tests
             _processor.RegisterCommand<WaitCommand>();
             _processor.RegisterCommand<MarkCommand>();
             _processor.RegisterCommand<AfterCommand>();
+            _processor.RegisterCommandGroup<GroupCommands>();
             WaitCommand.Gate = new TaskCompletionSource();
             MarkCommand.Log.Clear();
 
             _processor.Execute(new WaitCommand());
             _processor.Execute(new AfterCommand());
             _processor.Execute(ParseOne("mark a"));
+            _processor.Execute(ParseOne("grp.note e"));
             _processor.Schedule(ERegisterMode.ScheduleAtStart, new[] { ParseOne("mark c"), ParseOne("mark d") });
             _processor.ExecuteImmediately(new[] { ParseOne("mark b") });
             _processor.RemoveExecutionContext("slow");
@@ -77,9 +79,26 @@ namespace EFT.Console.Core.Tests
 
             WaitCommand.Gate.SetResult();
             frames.Run();
-            Assert.Equal(new[] { "b", "c", "d", "after", "a" }, MarkCommand.Log);
+            Assert.Equal(new[] { "b", "c", "d", "after", "a", "e" }, MarkCommand.Log);
             _processor.RemoveExecutionContext("slow");
             Assert.DoesNotContain(_processor.ExecutionContexts, c => c.Name == "slow");
+        }
+
+        [Fact]
+        public void ACommandQueuedOnCompletionWaitsForTheOnesAlreadyQueued()
+        {
+            using var frames = new Frames();
+            _processor.RegisterCommand<WaitCommand>();
+            _processor.RegisterCommand<MarkCommand>();
+            WaitCommand.Gate = new TaskCompletionSource();
+            MarkCommand.Log.Clear();
+            _processor.Execute(new WaitCommand(), _ => _processor.Execute(ParseOne("mark z")));
+            _processor.Execute(new WaitCommand());
+            WaitCommand.Gate.SetResult();
+            frames.Run();
+            Assert.Empty(MarkCommand.Log);
+            frames.Run();
+            Assert.Equal(new[] { "z" }, MarkCommand.Log);
         }
 
         [Fact]

@@ -111,6 +111,9 @@ namespace EFT.Console.Core.Tests
         [ConsoleCommand("fail")]
         public static Task Fail() => Task.FromException(new InvalidOperationException("boom"));
 
+        [ConsoleCommand("note", "slow")]
+        public static void Note(string tag) => MarkCommand.Log.Add(tag);
+
         public static void NotACommand()
         {
         }
