@@ -31,7 +31,7 @@ public class ConsoleProcessor
     /// Tokenizes input for ParseRaw, deserializes argument tokens in Parse, and serializes values
     /// for printing and for argument defaults.
     /// </summary>
-    public              ConsoleSerializer Serializer { get; } = new();
+    public ConsoleSerializer Serializer { get; } = new();
 
     #region Events
 
@@ -134,7 +134,7 @@ public class ConsoleProcessor
 
         // countLimit applies only to group listings; a command adds one tip for each overload it
         // offers.
-        void AppendResultForCommandInfo(CommandItemBase anyItem, CommandFactory foundFactory, ref HashSet<AutoCompleteItem> result2)
+        void AppendResultForCommandInfo(CommandItemBase anyItem, CommandFactory foundFactory, ref HashSet<AutoCompleteItem> tips)
         {
             if (anyItem is CommandItemInfo commandInfo)
             {
@@ -146,19 +146,19 @@ public class ConsoleProcessor
                 {
                     // Result pastes the command with each argument's default value filled in,
                     // while Title shows the argument name and short type name in brackets.
-                    var docshorts = overloadItem.Arguments.Select(ci => ci.DefaultValue);
-                    var docs = overloadItem.Arguments.Select(ec => ec.Name + "[" + ec.Type.Name + "]");
-                    var result3 = ConsoleSerializer.FormatCommandInput(fullName, docshorts);
+                    var defaults = overloadItem.Arguments.Select(arg => arg.DefaultValue);
+                    var docs = overloadItem.Arguments.Select(arg => arg.Name + "[" + arg.Type.Name + "]");
+                    var input = ConsoleSerializer.FormatCommandInput(fullName, defaults);
                     var title = ConsoleSerializer.FormatCommandInput(fullName, docs);
                     // The generated text is stored on the factory, so it is built once per
                     // overload and reused on later calls.
                     if (string.IsNullOrEmpty(overloadItem.Documentation))
                         overloadItem.Documentation = GenerateFullCommandDoc(commandInfo, overloadItem.Arguments);
-                    result2.Add(new AutoCompleteItem
+                    tips.Add(new AutoCompleteItem
                     {
                         Description = overloadItem.Documentation,
                         Title = title,
-                        Result = result3
+                        Result = input
                     });
                 }
             }
@@ -167,7 +167,7 @@ public class ConsoleProcessor
                 // Groups get a Result that ends with the name separator, so accepting the tip
                 // leaves the cursor ready for a child name.
                 var name = anyItem.GetFullName();
-                result2.Add(new AutoCompleteItem
+                tips.Add(new AutoCompleteItem
                 {
                     Description = $"<b>{name}</b> - group",
                     Title = name,
@@ -483,17 +483,17 @@ public class ConsoleProcessor
 
     public Action RegisterCommand<T>() where T : IConsoleCommand
     {
-        var ec = typeof(T);
+        var commandType = typeof(T);
         // The command type is expected to carry ConsoleCommandAttribute; its Name gives the group
         // path and command name, and its Aliases are extra names.
-        var attr = ec.GetCustomAttributes(typeof(ConsoleCommandAttribute)).FirstOrDefault() as
+        var attr = commandType.GetCustomAttributes(typeof(ConsoleCommandAttribute)).FirstOrDefault() as
             ConsoleCommandAttribute;
         var (cg, item) = FindCommandGroup(attr.Name);
         var list = new List<string> { item };
         list.AddRange(attr.Aliases);
         // One factory is made per public constructor, ordered with the most parameters first
         // before it is handed to the command entry.
-        var factories = ec.GetConstructors().Select(ci =>
+        var factories = commandType.GetConstructors().Select(ci =>
                 new CommandFactory(ParseMethodArguments(ci.GetParameters()), args => (IConsoleCommand)ci.Invoke(args)))
             .OrderByDescending(a => a.Arguments.Length)
             .ToArray();
@@ -502,7 +502,7 @@ public class ConsoleProcessor
 
         // The type is passed along so that AddCommand records it for PrintCommand and context
         // mapping.
-        return AddCommand(cg, command, ec);
+        return AddCommand(cg, command, commandType);
     }
 
     /// <summary>
@@ -511,8 +511,8 @@ public class ConsoleProcessor
     /// </summary>
     public Action RegisterCommandGroup<T>()
     {
-        var ec = typeof(T);
-        var groupAttribute = ec.GetCustomAttributes(typeof(ConsoleGroupAttribute)).FirstOrDefault() as
+        var groupType = typeof(T);
+        var groupAttribute = groupType.GetCustomAttributes(typeof(ConsoleGroupAttribute)).FirstOrDefault() as
             ConsoleGroupAttribute;
         // With ConsoleGroupAttribute, every method's command name gets that group name and a
         // separator in front; without it, names are used as written.
@@ -520,7 +520,7 @@ public class ConsoleProcessor
         Action restoreHandle = null;
         // Only public static methods are considered, and only those marked with
         // ConsoleCommandAttribute.
-        var methods = ec.GetMethods(BindingFlags.Static | BindingFlags.Public);
+        var methods = groupType.GetMethods(BindingFlags.Static | BindingFlags.Public);
         foreach (var method in methods)
         {
             if (method.GetCustomAttributes(typeof(ConsoleCommandAttribute)).FirstOrDefault() is not
@@ -610,9 +610,9 @@ public class ConsoleProcessor
 
             sb.AppendLine(type.Name + ":");
             var values = Enum.GetValues(type).Cast<Enum>();
-            foreach (var item2 in values)
+            foreach (var value in values)
             {
-                sb.AppendLine("- " + item2);
+                sb.AppendLine("- " + value);
             }
         }
 

@@ -335,7 +335,7 @@ namespace EFT.Console.Core
 
         private static object ParseFloat(string source)
         {
-            return ParseFloatUnivercal(source);
+            return ParseFloatUniversal(source);
         }
 
         private static object ParseString(string source)
@@ -370,9 +370,9 @@ namespace EFT.Console.Core
             // Needs at least three comma-separated parts; any parts beyond the third are ignored.
             var st = source.Split(',');
             return new Vector3(
-                ParseFloatUnivercal(st[0].Trim()),
-                ParseFloatUnivercal(st[1].Trim()),
-                ParseFloatUnivercal(st[2].Trim())
+                ParseFloatUniversal(st[0].Trim()),
+                ParseFloatUniversal(st[1].Trim()),
+                ParseFloatUniversal(st[2].Trim())
             );
         }
 
@@ -381,8 +381,8 @@ namespace EFT.Console.Core
             // Needs at least two comma-separated parts; any parts beyond the second are ignored.
             var st = source.Split(',');
             return new Vector2(
-                ParseFloatUnivercal(st[0].Trim()),
-                ParseFloatUnivercal(st[1].Trim())
+                ParseFloatUniversal(st[0].Trim()),
+                ParseFloatUniversal(st[1].Trim())
             );
         }
 
@@ -415,7 +415,7 @@ namespace EFT.Console.Core
         /// <summary>
         /// Invariant culture keeps '.' as the decimal point whatever the system locale.
         /// </summary>
-        private static float ParseFloatUnivercal(string f) => float.Parse(
+        private static float ParseFloatUniversal(string f) => float.Parse(
                                                   f,
                                                   System.Globalization.CultureInfo.InvariantCulture
                                               .NumberFormat);

@@ -42,7 +42,7 @@ namespace EFT.Console.Core
 		/// <summary>
 		/// Holds the frame number and how many commands have started in that frame.
 		/// </summary>
-		private (int, int) _frameStatus = (0, 0);
+		private (int frame, int started) _frameStatus = (0, 0);
 
 		public ExecutionContext(ConsoleProcessor owner, string name)
 		{
@@ -95,7 +95,7 @@ namespace EFT.Console.Core
 		private async Task StartProcessNextCommand()
 		{
 			if (_queue.Count == 0) return;
-			if (_frameStatus.Item1 != Time.frameCount)
+			if (_frameStatus.frame != Time.frameCount)
 			{
 				_frameStatus = (Time.frameCount, 0);
 			}
@@ -105,7 +105,7 @@ namespace EFT.Console.Core
 			
 			// Once more than 20 commands have started this frame, the rest waits on Task.Yield.
 			// _isBusy stays set meanwhile, so new registrations don't start another run.
-			if (_frameStatus.Item2 > MAX_COMMAND_PER_FRAME)
+			if (_frameStatus.started > MAX_COMMAND_PER_FRAME)
 			{
 				_isBusy = true;
 				await Task.Yield();
@@ -116,9 +116,9 @@ namespace EFT.Console.Core
 
 		private void ExecuteCommand(IConsoleCommand command, CompleteCallback onComplete)
 		{
-			if (_frameStatus.Item1 == Time.frameCount)
+			if (_frameStatus.frame == Time.frameCount)
 			{
-				_frameStatus.Item2++;
+				_frameStatus.started++;
 			}
 			else
 			{

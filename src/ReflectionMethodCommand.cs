@@ -10,7 +10,6 @@ namespace EFT.Console.Core
     public class ReflectionMethodCommand : SyncCommand, ICustomPrintCommand
     {
         private Action<object[]> _method;
-        protected ConsoleProcessor _processor;
         protected Func<string> _originalInput;
 
         public override object[] ArgumentsValue { get; }

@@ -1,6 +1,6 @@
 /*
  * Adapts commands whose work finishes within one call to the callback-based command interface. It
- * stores the processor in bc, runs the parameterless Execute, then passes null to the callback on
+ * stores the processor, runs the parameterless Execute, then passes null to the callback on
  * success or the thrown exception on failure.
  */
 using System;
@@ -9,7 +9,7 @@ namespace EFT.Console.Core
 {
 	public abstract class SyncCommand : IConsoleCommand
 	{
-		protected ConsoleProcessor bc;
+		protected ConsoleProcessor _processor;
 
 		public abstract object[] ArgumentsValue { get; }
 
@@ -17,7 +17,7 @@ namespace EFT.Console.Core
 
 		public void Execute(ConsoleProcessor processor, Action<Exception> onComplete)
 		{
-			bc = processor;
+			_processor = processor;
 			try
 			{
 				Execute();
