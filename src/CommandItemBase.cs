@@ -52,20 +52,20 @@ namespace EFT.Console.Core
 
         public string GetFullName()
         {
-            var array = new List<string>();
+            var names = new List<string>();
             foreach (var parent in GetParents(true))
             {
                 // Nodes whose base name is null or empty add nothing to the full name.
                 if (!string.IsNullOrEmpty(parent.BaseName))
                 {
-                    array.Add(parent.BaseName);
+                    names.Add(parent.BaseName);
                 }
             }
 
             // Parents come nearest first, so reversing puts the top first: command "b" in group
             // "a" gives "a", then "b", joined by the separator.
-            array.Reverse();
-            return string.Join(ConsoleSerializer.COMMAND_NAME_SEPARATOR.ToString(), array.ToArray());
+            names.Reverse();
+            return string.Join(ConsoleSerializer.COMMAND_NAME_SEPARATOR.ToString(), names);
         }
 
         public bool ContainsNameVariant(string variant)

@@ -544,7 +544,7 @@ public class ConsoleProcessor
                 // kept so the command can print its original input.
                 commandFactory = args =>
                     new AsyncReflectionMethodCommand(() => GenerateOriginalInput(commandFullName, args),
-                        (Func<object[], Task>)(a => (Task)method.Invoke(null, a)), args);
+                        a => (Task)method.Invoke(null, a), args);
             }
             else
             {
@@ -632,7 +632,7 @@ public class ConsoleProcessor
 
     private CommandArgument[] ParseMethodArguments(ParameterInfo[] parameters)
     {
-        var list = parameters
+        return parameters
             .Select(pi =>
             {
                 var attr = pi.GetCustomAttributes(typeof(ConsoleArgumentAttribute)).FirstOrDefault() as
@@ -641,7 +641,6 @@ public class ConsoleProcessor
                 // serialized; otherwise the serializer supplies a default for the parameter type.
                 return new CommandArgument(pi.Name, attr?.Description ?? string.Empty, attr?.DefaultValue != null ? Serializer.Serialize(attr.DefaultValue) : Serializer.GetDefaultValueForType(pi.ParameterType) , pi.ParameterType);
             }).ToArray();
-        return list;
     }
 
 

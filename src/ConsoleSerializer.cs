@@ -100,7 +100,7 @@ namespace EFT.Console.Core
                     .Select(Serialize)
                     .ToArray();
 
-                return string.Join(", ", elements) ?? "";
+                return string.Join(", ", elements);
             }
 
             // Lookup is by exact runtime type, so a derived type does not pick up a base type's
